@@ -1,0 +1,91 @@
+using System;
+using System.Collections;
+using System.IO;
+using System.Windows.Forms;
+
+namespace selrelin
+{
+	/// <summary>
+	/// Reads the music player's .itc artwork cache files, where the image follows a fixed-size
+	/// header.
+	/// </summary>
+	class ITCImageSource : ImageSource
+	{
+		private void scanArtworkDir(ArrayList list, string path)
+		{
+			// Files part
+			foreach( string file in Directory.GetFiles(path, "*.itc")) 
+			{
+				list.Add(file);
+			}
+
+			// Recurse directories
+			string[] subdirs = Directory.GetDirectories(path);
+			for(int i=0; i < subdirs.Length; i++)
+			{
+				scanArtworkDir(list, subdirs[i]);
+			}
+			
+		}
+
+		public Stream getIMageDataStreamFromItcFile(string fileName)
+		{
+			byte[] buffer;
+
+			using( FileStream itcIn = File.OpenRead(fileName) )
+			{
+				buffer = new Byte[itcIn.Length];
+        
+				int bytesToRead = buffer.Length;
+				int bufPos = 0;
+        
+				// Read may return fewer bytes than asked for, so the loop continues until the
+				// whole file is in memory.
+				while( bytesToRead > 0)
+				{       
+					int n = itcIn.Read(buffer, bufPos, bytesToRead);
+        
+					if (n <= 0)
+					{
+						throw new EndOfStreamException(
+							String.Format("End of stream reached with {0} bytes left to read", bytesToRead));        
+					}            
+
+					bytesToRead	-=	n;
+					bufPos		+=	n;	
+				}
+			}
+
+			// Everything before offset 500 is treated as header. For example, a 12,500-byte file
+			// yields 12,000 bytes of image. A file shorter than 500 bytes gives a negative array
+			// size and throws.
+			int sizeOfITLPHeaderSegment	= 500;	//Bytes, varies with length of file name
+        
+			// Copy out only image data
+			byte[] imageDataBuffer = new Byte[buffer.Length - sizeOfITLPHeaderSegment];
+			Array.Copy(buffer, sizeOfITLPHeaderSegment, imageDataBuffer, 0, imageDataBuffer.Length);
+        
+			MemoryStream imageStream = new MemoryStream(imageDataBuffer);
+			return imageStream;
+		}	
+		
+		protected override ArrayList getPotenitalResources()
+		{
+			// Define path to artwork
+			string itunesArtworkDirPath = iTunesHelper.getItunesMusicFolder() + @"/Album Artwork/";
+			
+			// Collect files for iTunes artwork .itc
+			ArrayList itcFiles = new ArrayList();	// For *.itc image files
+			scanArtworkDir(itcFiles, itunesArtworkDirPath);
+
+			return itcFiles;
+		}
+
+		protected override Stream getImageStreamFromSource(object source)
+		{
+			string source_file = (string)source;
+			return (getIMageDataStreamFromItcFile(source_file));
+		}
+
+	}
+}
