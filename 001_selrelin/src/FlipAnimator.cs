@@ -18,7 +18,8 @@ namespace selrelin
 			double currPercent = adjFrame/100.0F;
 		
 			double radians = Math.PI/2 *(1.0-(currPercent));
-			double newWidth = Math.Cos(radians)*xSize;
+			// Whole pixels: under Mono a width of about 1e-14 at frame 50 leaves the Graphics broken.
+			double newWidth = Math.Round(Math.Cos(radians)*xSize);
 			double newSpacer = (xSize-newWidth)/2;
 			double x2=p.X+newSpacer;
 			double y2 = p.Y;

@@ -8,6 +8,24 @@ using System.Windows.Forms;
 using System.Xml.Serialization;
 
 namespace Orthogonal.TagCommon {
+	/// <summary>
+	/// The value is the edge of a tool button's icon in pixels.
+	/// </summary>
+	public enum ToolButtonSize {
+		Small = 16,
+		Large = 32
+		}
+	
+	public delegate void CommandEventHandler(object sender, CommandEventArgs e);
+	
+	public class CommandEventArgs : EventArgs {
+		string commandName;
+		public CommandEventArgs(string commandName) {
+			this.commandName = commandName;
+			}
+		public string CommandName { get { return commandName; } }
+		}
+	
 	public class SizableToolButton : ToolStripButton {
 		private Icon icon;
 		[Browsable(false)]

@@ -36,8 +36,75 @@ namespace Orthogonal.TagCommon {
 			ProcessParent(obj.GetType().Name, obj, writer);
 			}
 
+		/// <summary>
+		/// Reads back what Serialize wrote: the root element names the type, found among the
+		/// loaded assemblies' types.
+		/// </summary>
 		public static object Deserialize(string filename) {
-			return null;
+			XmlDocument doc = new XmlDocument();
+			doc.Load(filename);
+			XmlElement root = doc.DocumentElement;
+			foreach (Assembly asm in AppDomain.CurrentDomain.GetAssemblies()) {
+				Type[] types;
+				try {
+					types = asm.GetTypes();
+					}
+				catch (ReflectionTypeLoadException e) {
+					types = e.Types;
+					}
+				foreach (Type t in types) {
+					if (t != null && t.Name == root.Name)
+						return ReadParent(root, t);
+					}
+				}
+			throw new ApplicationException(String.Format("No Type found for element {0}", root.Name));
+			}
+		
+		static object ReadParent(XmlElement node, Type t) {
+			object obj = Activator.CreateInstance(t, true);
+			PropertyInfo[] propArray = t.GetProperties(
+				BindingFlags.Public |
+				BindingFlags.Instance |
+				BindingFlags.NonPublic |
+				BindingFlags.FlattenHierarchy);
+			
+			foreach (PropertyInfo pi in propArray) {
+				if (pi.GetCustomAttributes(typeof(XmlParentAttribute), true).Length == 1) {
+					XmlElement child = node[pi.Name];
+					if (child != null)
+						pi.SetValue(obj, ReadParent(child, pi.PropertyType), null);
+					}
+				else if (pi.GetCustomAttributes(typeof(XmlAttributeAttribute), true).Length == 1) {
+					XmlAttribute attr = node.Attributes[pi.Name];
+					if (attr != null)
+						pi.SetValue(obj, FromInvariantString(attr.Value, pi.PropertyType), null);
+					}
+				else if (pi.GetCustomAttributes(typeof(XmlElementAttribute), true).Length == 1) {
+					XmlElement child = node[pi.Name];
+					if (child != null)
+						pi.SetValue(obj, ReadObject(child, pi.PropertyType), null);
+					}
+				}
+			return obj;
+			}
+		
+		static object ReadObject(XmlElement node, Type t) {
+			if (!t.IsArray)
+				return FromInvariantString(node.InnerText, t);
+			
+			Type eltType = t.GetElementType();
+			XmlNodeList items = node.SelectNodes("items/item");
+			Array a = Array.CreateInstance(eltType, items.Count);
+			for (int z = 0; z < items.Count; z++) {
+				XmlElement item = (XmlElement) items[z];
+				if (item.GetAttribute("null") != Boolean.TrueString)
+					a.SetValue(FromInvariantString(item.InnerText, eltType), z);
+				}
+			return a;
+			}
+		
+		static object FromInvariantString(string s, Type t) {
+			return TypeDescriptor.GetConverter(t).ConvertFromInvariantString(s);
 			}
 		
 		static void ProcessParent(string name, object obj, XmlWriter writer) {
@@ -212,6 +279,41 @@ namespace Orthogonal.TagCommon {
 		/// </summary>
 		public object GetPropertyOwner(PropertyDescriptor pd) {
 			return this;
+			}
+		}
+
+	/// <summary>
+	/// Passes every member through to the wrapped descriptor; the display name is the property's
+	/// ShortName where it has one.
+	/// </summary>
+	public class OptionPropertyDescriptor : PropertyDescriptor {
+		PropertyDescriptor pd;
+		public OptionPropertyDescriptor(PropertyDescriptor pd) : base(pd) {
+			this.pd = pd;
+			}
+		public override string DisplayName {
+			get {
+				ShortNameAttribute sn = (ShortNameAttribute) pd.Attributes[typeof(ShortNameAttribute)];
+				return sn != null ? sn.ShortName : pd.DisplayName;
+				}
+			}
+		public override Type ComponentType { get { return pd.ComponentType; } }
+		public override bool IsReadOnly { get { return pd.IsReadOnly; } }
+		public override Type PropertyType { get { return pd.PropertyType; } }
+		public override bool CanResetValue(object component) {
+			return pd.CanResetValue(component);
+			}
+		public override object GetValue(object component) {
+			return pd.GetValue(component);
+			}
+		public override void ResetValue(object component) {
+			pd.ResetValue(component);
+			}
+		public override void SetValue(object component, object value) {
+			pd.SetValue(component, value);
+			}
+		public override bool ShouldSerializeValue(object component) {
+			return pd.ShouldSerializeValue(component);
 			}
 		}
 } // ns
