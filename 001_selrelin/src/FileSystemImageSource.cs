@@ -105,7 +105,15 @@ namespace selrelin
 			
 				for(int i=0;i<subdirs.Length;i+=1)
 				{
-					scanDirs(coverFiles, subdirs[i]);
+					// A folder the user may not read is passed over, and the scan goes on.
+					try
+					{
+						scanDirs(coverFiles, subdirs[i]);
+					}
+					catch (UnauthorizedAccessException e)
+					{
+						Console.WriteLine(e.Message);
+					}
 				}
 			}
 		}

@@ -1,13 +1,14 @@
 using System;
 using System.Collections;
 using System.IO;
+using System.Net;
 using System.Windows.Forms;
 
 namespace selrelin
 {
 	/// <summary>
-	/// Reads the music player's .itc artwork cache files, where the image follows a fixed-size
-	/// header.
+	/// Reads the music player's .itc artwork cache files, where the image follows a header whose
+	/// length the file gives.
 	/// </summary>
 	class ITCImageSource : ImageSource
 	{
@@ -23,7 +24,15 @@ namespace selrelin
 			string[] subdirs = Directory.GetDirectories(path);
 			for(int i=0; i < subdirs.Length; i++)
 			{
-				scanArtworkDir(list, subdirs[i]);
+				// A folder the user may not read is passed over, and the scan goes on.
+				try
+				{
+					scanArtworkDir(list, subdirs[i]);
+				}
+				catch (UnauthorizedAccessException e)
+				{
+					Console.WriteLine(e.Message);
+				}
 			}
 			
 		}
@@ -56,10 +65,11 @@ namespace selrelin
 				}
 			}
 
-			// Everything before offset 500 is treated as header. For example, a 12,500-byte file
-			// yields 12,000 bytes of image. A file shorter than 500 bytes gives a negative array
-			// size and throws.
-			int sizeOfITLPHeaderSegment	= 500;	//Bytes, varies with length of file name
+			// The header is the "itch" block, whose length is the file's first big-endian int, and
+			// the "item" block's own header, whose length stands 8 bytes into that block. A file
+			// too short for them throws.
+			int itemStart				= IPAddress.NetworkToHostOrder(BitConverter.ToInt32(buffer, 0));
+			int sizeOfITLPHeaderSegment	= itemStart + IPAddress.NetworkToHostOrder(BitConverter.ToInt32(buffer, itemStart + 8));
         
 			// Copy out only image data
 			byte[] imageDataBuffer = new Byte[buffer.Length - sizeOfITLPHeaderSegment];

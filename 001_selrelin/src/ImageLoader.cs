@@ -101,10 +101,14 @@ namespace selrelin
 					// The hash is taken from the full-size image before scaling, so the same cover
 					// from two files is stored only once. The scaled copy is what gets cached and
 					// reused.
+					// The full-size image is released once the hash and the scaled copy are made.
 					if (loadedImages.ContainsKey(hash)) {
+						img.Dispose();
 						img = null;
 					} else {
-						img = new Bitmap(img, new Size(xSize, ySize));
+						Image full = img;
+						img = new Bitmap(full, new Size(xSize, ySize));
+						full.Dispose();
 						loadedImages[hash] = img;
 					}
 				} catch (Exception e) {

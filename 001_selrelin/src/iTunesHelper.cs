@@ -112,9 +112,9 @@ namespace selrelin
 
 		public static string getLocalFilename( string fullPath )
 		{
-			// The fixed first 17 characters of the Location URL are dropped, and the remainder is
-			// URL-decoded to give a local path.
-			return HttpUtility.UrlDecode( fullPath.Substring(17) );
+			// The fixed first 17 characters of the Location URL are dropped, and the %-escapes of
+			// the remainder are decoded to give a local path; a "+" stays a plus sign.
+			return Uri.UnescapeDataString( fullPath.Substring(17) );
 		}
 
 	}

@@ -47,7 +47,8 @@ namespace Orthogonal.TagCommon {
 			int sz = (int) buttonSize;
 			// The ToolButtonSize value is used directly as the pixel edge, so an enum member is
 			// its own icon size; the bitmap is rebuilt on each change of Icon or ButtonSize.
-			this.Image = new Icon(icon, sz, sz).ToBitmap();
+			using (Icon sized = new Icon(icon, sz, sz))
+				this.Image = sized.ToBitmap();
 			}
 	} // SizableToolButton
 	
@@ -234,7 +235,8 @@ namespace Orthogonal.TagCommon {
 						// InvalidCastException here.
 						Icon icon = (Icon) resman.GetObject(kvp.Value.menuIconKey);
 						if (icon != null)
-							((ToolStripMenuItem) kvp.Key).Image = new Icon(icon, 16, 16).ToBitmap();
+							using (Icon sized = new Icon(icon, 16, 16))
+								((ToolStripMenuItem) kvp.Key).Image = sized.ToBitmap();
 						}						
 					}
 				if (kvp.Key is SizableToolButton) {

@@ -3,6 +3,7 @@ using System.Reflection;
 using System.Xml;
 using System.ComponentModel;
 using System.Collections.Generic;
+using System.Linq;
 using System.Xml.Serialization;
 
 namespace Orthogonal.TagCommon {
@@ -122,8 +123,15 @@ namespace Orthogonal.TagCommon {
 				BindingFlags.NonPublic |
 				BindingFlags.NonPublic |
 				BindingFlags.FlattenHierarchy);
+			// XmlWriter takes attributes only before the node's first child element, so the
+			// properties written as attributes come first; the others keep their order.
+			propArray = propArray.OrderBy(p => p.IsDefined(typeof(XmlAttributeAttribute), true)
+				&& !p.IsDefined(typeof(XmlParentAttribute), true) ? 0 : 1).ToArray();
 			
 			foreach (PropertyInfo pi in propArray) {
+				// Indexers and set-only properties have no single value to write.
+				if (!pi.CanRead || pi.GetIndexParameters().Length > 0)
+					continue;
 				object val = pi.GetValue(obj, null);
 				// Null-valued properties produce no output at all, not an empty element.
 				if (val == null)
@@ -139,9 +147,6 @@ namespace Orthogonal.TagCommon {
 				else {
 					XmlAttributeAttribute[] aAttribs = (XmlAttributeAttribute[]) pi.GetCustomAttributes(typeof(XmlAttributeAttribute), true);
 					if (aAttribs.Length == 1) {
-						// Attributes must be written before any child element of this node, so an
-						// XmlAttribute property reached after a nested XmlParent or XmlElement
-						// property makes XmlWriter throw.
 						writer.WriteAttributeString(pi.Name, GetInvariantString(val));
 						}
 					else {
