@@ -34,7 +34,7 @@ namespace selrelin
 		/// Paths that are not existing directories are skipped without an error, so an empty or
 		/// stale path list gives an empty result.
 		/// </summary>
-		protected override ArrayList getPotenitalResources()
+		protected override ArrayList getPotentialResources()
 		{
 			ArrayList coverFiles = new ArrayList();
 		

@@ -37,7 +37,7 @@ namespace selrelin
 			
 		}
 
-		public Stream getIMageDataStreamFromItcFile(string fileName)
+		public Stream getImageDataStreamFromItcFile(string fileName)
 		{
 			byte[] buffer;
 
@@ -79,7 +79,7 @@ namespace selrelin
 			return imageStream;
 		}	
 		
-		protected override ArrayList getPotenitalResources()
+		protected override ArrayList getPotentialResources()
 		{
 			// Define path to artwork
 			string itunesArtworkDirPath = iTunesHelper.getItunesMusicFolder() + @"/Album Artwork/";
@@ -94,7 +94,7 @@ namespace selrelin
 		protected override Stream getImageStreamFromSource(object source)
 		{
 			string source_file = (string)source;
-			return (getIMageDataStreamFromItcFile(source_file));
+			return (getImageDataStreamFromItcFile(source_file));
 		}
 
 	}

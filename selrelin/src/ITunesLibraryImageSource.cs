@@ -17,7 +17,7 @@ namespace selrelin
 			extractor = new ImageExtractor();
 		}
 
-		override protected ArrayList getPotenitalResources()
+		override protected ArrayList getPotentialResources()
 		{
 			// Open up our library file.
 			ArrayList ret = new ArrayList();

@@ -11,11 +11,11 @@ namespace selrelin
 
 		public void init()
 		{
-			sources = getPotenitalResources();
+			sources = getPotentialResources();
 			random = new Random();
 		}
 
-		abstract protected ArrayList getPotenitalResources();
+		abstract protected ArrayList getPotentialResources();
 		abstract protected Stream getImageStreamFromSource(object resource);
 
 		public Stream getImageStream()
