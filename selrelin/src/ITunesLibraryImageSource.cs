@@ -32,7 +32,6 @@ namespace selrelin
 			XmlNodeList nl = doc.SelectNodes("/plist/dict/dict/dict");
 
 			ArrayList uniqueList = new ArrayList();
-			RandomizedCollection col = new RandomizedCollection();
 
 			foreach (XmlNode dictNode in nl)
 			{
@@ -62,7 +61,6 @@ namespace selrelin
 				string album = artist + " - " + currHash["Album"];
 
 				string loc = (string)currHash["Location"];
-				string persistentId = (string)currHash["Persistent ID"];
 				// Only the first qualifying track of each album is kept, and later tracks with the
 				// same album key are skipped.
 				if (!uniqueList.Contains(album) && currHash.ContainsKey("Artwork Count")
@@ -78,12 +76,9 @@ namespace selrelin
 		override protected Stream getImageStreamFromSource(object source)
 		{
 			Hashtable h = (Hashtable)source;
-			string artist = h.ContainsKey("Compilation")?"VA":(string)h["Artist"];
-			string album =  (string)h["Album"];
-			string albumKey = artist + " - " + album;
-			string itcLocation = (string)h["Location"];
+			string location = (string)h["Location"];
 
-			string localFn = iTunesHelper.getLocalFilename( itcLocation );
+			string localFn = iTunesHelper.getLocalFilename( location );
 			return extractor.getImageStream( localFn );
 		}
 	}
