@@ -50,10 +50,10 @@ namespace selrelin
 			Directory.SetCurrentDirectory(System.Windows.Forms.Application.StartupPath);
 			ImageSource source;
 			switch (settings.ImageSource) {
-				case 1 :
+				case (int) ImageSourceType.iTunes6 :
 					source = new ITunesLibraryImageSource();
 					break;
-				case 2 :
+				case (int) ImageSourceType.iTunes7 :
 					source = new ITCImageSource();
 					break;
 				default :

@@ -13,7 +13,7 @@ namespace selrelin
 		/// </summary>
 		public static Animator getInstance( int type )
 		{
-			if (type==1)
+			if (type==(int)AnimatorType.ZoomAnimatorType)
 				return new ZoomAnimator();
 			else
 				return new FlipAnimator();

@@ -44,11 +44,13 @@ namespace selrelin
 			AddRow("Seconds between covers", refreshInterval);
 			foreach (object type in Enum.GetValues(typeof(AnimatorType)))
 				animator.Items.Add(type);
-			animator.SelectedItem = settings.Animator == 1 ? AnimatorType.ZoomAnimatorType : AnimatorType.FlipAnimatorType;
+			animator.SelectedItem = settings.Animator == (int) AnimatorType.ZoomAnimatorType
+				? AnimatorType.ZoomAnimatorType : AnimatorType.FlipAnimatorType;
 			AddRow("Animation", animator);
 			foreach (object type in Enum.GetValues(typeof(ImageSourceType)))
 				imageSource.Items.Add(type);
-			imageSource.SelectedItem = settings.ImageSource == 1 || settings.ImageSource == 2
+			imageSource.SelectedItem = settings.ImageSource == (int) ImageSourceType.iTunes6
+				|| settings.ImageSource == (int) ImageSourceType.iTunes7
 				? (ImageSourceType) settings.ImageSource : ImageSourceType.FileSystemScan;
 			AddRow("Image source", imageSource);
 			directories.Lines = ToLines(settings.Directories);
