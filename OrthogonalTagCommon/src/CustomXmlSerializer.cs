@@ -121,7 +121,6 @@ namespace Orthogonal.TagCommon {
 				BindingFlags.Public |
 				BindingFlags.Instance |
 				BindingFlags.NonPublic |
-				BindingFlags.NonPublic |
 				BindingFlags.FlattenHierarchy);
 			// XmlWriter takes attributes only before the node's first child element, so the
 			// properties written as attributes come first; the others keep their order.

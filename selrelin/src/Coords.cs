@@ -22,8 +22,8 @@ namespace selrelin
 		public Coords(double xRes, double yRes, int rows, bool stretch) {
 			int cols = (int) (xRes / yRes * rows);
 			
-			double y = (double) yRes / rows;
-			double x = stretch ? ((double) xRes) / cols : y;
+			double y = yRes / rows;
+			double x = stretch ? xRes / cols : y;
 			double xOffset = stretch ? 0 : (xRes - y * cols) / 2;
 
 			Points = new RandomizedCollection();
